@@ -1,0 +1,4 @@
+namespace BravaLor.Datasources.ActiveCampaign.RUS2015 {
+    class ActiveCampaignSimpleSettings : ActiveCampaignSettingsBase {
+    }
+}
