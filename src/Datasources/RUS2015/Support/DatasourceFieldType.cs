@@ -1,0 +1,8 @@
+namespace BravaLor.Datasources.RUS2015.Support {
+    public enum DatasourceFieldType {
+        String,
+        Unicode,
+        Telephone,
+        UniformResourceLocator
+    }
+}
