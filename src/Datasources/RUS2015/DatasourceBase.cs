@@ -31,7 +31,6 @@ namespace BravaLor.Datasources.RUS2015 {
         }
 
         void IDatasource.PrepareForPreview(int PreviewSize) {
-            FinishedReading = false;
             DatasourcePrepareForPreview(PreviewSize);
         }
 
