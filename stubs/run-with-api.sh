@@ -12,12 +12,9 @@ dotnet "$dir/api/ActiveCampaignApi.dll" --urls https://127.0.0.1:443 --Contacts 
     --ApiKey stand-in-api-key --Kestrel:Certificates:Default:Path "$dir/cert.pem" \
     --Kestrel:Certificates:Default:KeyPath "$dir/key.pem" >"$dir/api.log" 2>&1 &
 pid=$!
+trap 'kill $pid 2>/dev/null; rm -rf "$dir"' EXIT
 until (exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null; do
     kill -0 $pid 2>/dev/null || { cat "$dir/api.log" >&2; echo "The API stand-in did not start" >&2; exit 1; }
     sleep 0.5
 done
 SSL_CERT_FILE="$dir/cert.pem" "$@"
-status=$?
-kill $pid
-rm -rf "$dir"
-exit $status
