@@ -131,7 +131,7 @@ namespace BravaLor.Datasources.ActiveCampaign.RUS2015 {
                 var request = apiRequest(DomainUrl, ApiAction, ApiKey, Page, PageSize);
                 request.Method = "GET";
 
-                using (var httpsResponseStream = ((HttpWebResponse)request.GetResponse()).GetResponseStream())
+                using (var httpsResponseStream = request.GetResponse().GetResponseStream())
                 using (var streamReader = new System.IO.StreamReader(httpsResponseStream)) {
 
                     var data = streamReader.ReadToEnd();
@@ -140,7 +140,7 @@ namespace BravaLor.Datasources.ActiveCampaign.RUS2015 {
                 }
             } catch (WebException e) {
                 fireLog(DatasourceLogLevel.Error, $"API request failed with message:{e.Message}");
-                var errorResponse = ((HttpWebResponse)e.Response);
+                var errorResponse = e.Response;
                 if (errorResponse != null) {
                     using (var streamReader = new System.IO.StreamReader(errorResponse.GetResponseStream())) {
 
