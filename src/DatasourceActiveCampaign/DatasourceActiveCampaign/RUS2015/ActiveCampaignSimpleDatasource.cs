@@ -130,7 +130,7 @@ namespace BravaLor.Datasources.ActiveCampaign.RUS2015 {
         }
 
         protected override IEnumerable<object> DatasourceReadNextData(int Portion) {
-            while ((_data.Count < Portion) & !_endpointsDone) {
+            while (_data.Count < Portion && !_endpointsDone) {
                 string endpointName = _endpointEnumerator.Current.Name;
                 IEnumerable<JToken> endpointData = ReadNextData(Portion);
 
